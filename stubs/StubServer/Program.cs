@@ -12,7 +12,7 @@ using System.Text.Json.Nodes;
 using System.Threading;
 using System.Web;
 
-StubServer server = new StubServer(args.Length > 0 ? args[0] : "http://127.0.0.1:5080/");
+new StubServer(args.Length > 0 ? args[0] : "http://127.0.0.1:5080/");
 Thread.Sleep(Timeout.Infinite);
 
 public record StubRequest(string Method, string Path, string Body);
