@@ -76,12 +76,12 @@ public class JSON_helperTests
         Assert.Equal("kept", helper.parse_string("a"));
         Assert.Contains("ERROR PUT'ing to: " + closed, File.ReadAllText(debug_outputTests.log_path));
 
-        string title = "JSON Helper PUT Error";
-        for (int i = 0; i < 100 && !server.Requests.Any(r => r.Path == "/api/1/item/" && r.Body.Contains(title)); i++)
+        Predicate<StubRequest> reported = r => r.Path == "/api/1/item/" && r.Body.Contains("JSON Helper PUT Error");
+        for (int i = 0; i < 100 && !server.Requests.Any(r => reported(r)); i++)
         {
             Thread.Sleep(100);
         }
-        Assert.Contains(server.Requests, r => r.Path == "/api/1/item/" && r.Body.Contains(title));
+        Assert.Contains(server.Requests, reported);
     }
 
     [Fact]
