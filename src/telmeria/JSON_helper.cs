@@ -145,9 +145,9 @@ namespace telmeria
                 }
 
 
-                // Sends event_params as a JSON string rather than a nested object. Line breaks are
-                // removed, and so is every backslash, including any inside keys or values.
-                metric_event["event_params"] = event_param.ToString().Replace("\n", "").Replace("\r", "").Replace("\\", "");
+                // Sends event_params as a JSON string rather than a nested object, with its line
+                // breaks removed.
+                metric_event["event_params"] = event_param.ToString().Replace("\n", "").Replace("\r", "");
 
                 string test = metric_event.ToString();
                 Console.WriteLine(test);
