@@ -54,8 +54,8 @@ namespace telmeria
             {
 
                 // Must come before the loop below, which walks ex down to null. The object is
-                // built only for its constructor; the reference is never used.
-                Rollbar rbClient = new Rollbar(ex, "Jalmetec Updater - JSON Helper PUT Error", "");
+                // built only for its constructor.
+                new Rollbar(ex, "Jalmetec Updater - JSON Helper PUT Error", "");
 
                 DebugContainer.debug.write_debug("ERROR PUT'ing to: " + url);
                 
@@ -114,7 +114,7 @@ namespace telmeria
             }
             catch (Exception ex)
             {
-                Rollbar rbClient = new Rollbar(ex, "Jalmetec Updater - JSON Helper Parse Error", "");
+                new Rollbar(ex, "Jalmetec Updater - JSON Helper Parse Error", "");
                 return "";
             }
 
@@ -181,7 +181,7 @@ namespace telmeria
             {
                 DebugContainer.debug.write_debug("ERROR posting to: " + full_url);
 
-                Rollbar rbClient = new Rollbar(ex, "Jalmetec Updater - Mixpanel Post Error", "");
+                new Rollbar(ex, "Jalmetec Updater - Mixpanel Post Error", "");
                 
                 while (ex != null)
                 {
@@ -287,7 +287,7 @@ namespace telmeria
             {
                 DebugContainer.debug.write_debug("ERROR posting to: " + url);
 
-                Rollbar rbClient = new Rollbar(ex, "Jalmetec Updater - JSON Helper POST Error", "");
+                new Rollbar(ex, "Jalmetec Updater - JSON Helper POST Error", "");
 
                 while (ex != null)
                 {
@@ -338,7 +338,7 @@ namespace telmeria
 
                 DebugContainer.debug.write_debug("ERROR posting to: " + url);
 
-                Rollbar rbClient = new Rollbar(ex, "Jalmetec Updater - JSON Helper GET Error", "");
+                new Rollbar(ex, "Jalmetec Updater - JSON Helper GET Error", "");
 
                 while (ex != null)
                 {
