@@ -95,7 +95,7 @@ namespace telmeria
                     DebugContainer.debug.write_debug(section + ": " + temp);
 
 
-                    return (string)json[section];
+                    return temp;
 
                 }
 
@@ -107,7 +107,7 @@ namespace telmeria
                     DebugContainer.debug.write_debug(section + ": " + temp);
 
 
-                    return (string)json[section][sub];
+                    return temp;
 
                 }
 
