@@ -149,14 +149,14 @@ namespace telmeria
                 // breaks removed.
                 metric_event["event_params"] = event_param.ToString().Replace("\n", "").Replace("\r", "");
 
-                string test = metric_event.ToString();
-                Console.WriteLine(test);
+                string metric_json = metric_event.ToString();
+                Console.WriteLine(metric_json);
                 
                 using (var client = new WebClient())
                 {
 
                     client.Headers[HttpRequestHeader.ContentType] = "application/json";
-                    json_result = client.UploadString(full_url, "POST", test);
+                    json_result = client.UploadString(full_url, "POST", metric_json);
 
 
                     var response_headers = client.ResponseHeaders;
